@@ -541,10 +541,10 @@ namespace AppServerBridge
 			Set_Appserver(g_valueA, g_valueB);
 			// InicializaServer rebuilds the channel from the last Set_Appserver arguments and
 			// replays the last ProgramLogin input, because the contract requires a session and a
-			// new channel starts with none. A login result of 1 is turned into a COMException
+			// new channel starts with none. A refused login (result 0) is turned into a COMException
 			// carrying the server's error text, so a retry in a caller never runs against an
 			// unauthenticated session.
-			if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+			if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
 			{
 				throw new System.Runtime.InteropServices.COMException(g_Txterror);
 			}
