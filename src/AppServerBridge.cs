@@ -552,12 +552,17 @@ namespace AppServerBridge
 
 		/// <summary>
 		/// The endpoint values are kept so InicializaServer can rebuild an identical channel later;
-		/// this must be called before any other member, since com is null until then.
+		/// a previous channel is aborted first. This must be called before any other member, since
+		/// com is null until then.
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
 		{
 			g_valueA = valueA;
 			g_valueB = valueB;
+			if (com != null)
+			{
+				(com as System.ServiceModel.IClientChannel).Abort();
+			}
 			this.com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerContract>(valueA,valueB).Channel;
 
 		}
