@@ -11,9 +11,8 @@ namespace Tests
 		[Fact]
 		public void LoginAcceptsTheUserAndRefusesAWrongPasswordWithTheServersText()
 		{
-			using (KNmMrvac client = new KNmMrvac())
+			using (KNmMrvac client = Connect(Port))
 			{
-				client.Set_Appserver("localhost", Port);
 				object dataOut;
 				string error;
 				Assert.Equal(0, client.ProgramLogin(new object[] { User, "mala" }, out dataOut, out error));
@@ -179,9 +178,8 @@ namespace Tests
 		[Fact]
 		public void ACallBeforeLoginReachesTheCallerAsCOMExceptionWithTheServersFault()
 		{
-			using (KNmMrvac client = new KNmMrvac())
+			using (KNmMrvac client = Connect(Port))
 			{
-				client.Set_Appserver("localhost", Port);
 				Assert.Equal("Sesión no iniciada", Assert.Throws<COMException>(() => client.AS_GetProviderNames()).Message);
 			}
 		}

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using AppServer;
 using AppServerBridge;
 using Xunit;
@@ -28,10 +29,22 @@ namespace Tests
 			return port.ToString();
 		}
 
-		public static KNmMrvac Login(string port, string user = User, string password = Password)
+		/// <summary>
+		/// A client set up for the stand-in at port. Mono's net.tcp listener drops a connection that
+		/// comes while it closes a session the client has just ended (the call then fails with
+		/// "Connection reset by peer"), so a session ended just before is given time to close first.
+		/// </summary>
+		public static KNmMrvac Connect(string port)
 		{
+			Thread.Sleep(200);
 			KNmMrvac client = new KNmMrvac();
 			client.Set_Appserver("localhost", port);
+			return client;
+		}
+
+		public static KNmMrvac Login(string port, string user = User, string password = Password)
+		{
+			KNmMrvac client = Connect(port);
 			object dataOut;
 			string error;
 			Assert.Equal(1, client.ProgramLogin(new object[] { user, password }, out dataOut, out error));
