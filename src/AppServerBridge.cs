@@ -26,7 +26,7 @@ namespace AppServerBridge
 	{
 
 		//Global Variables
-		ServiceReference.IAppServerContract com;
+		ServiceReference.IAppServerContract channel;
 		object g_data_in;
 		object g_data_out;
 		string g_Txterror;
@@ -45,7 +45,7 @@ namespace AppServerBridge
 
 			try
 			{
-				rtn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				rtn = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				// A null result is returned as DBNull so the COM caller receives an empty variant
 				// it can test for, not a missing value.
 				if (rtn == null)
@@ -67,7 +67,7 @@ namespace AppServerBridge
 				// once. A second failure in the retry is not caught here and reaches the COM
 				// caller as raised by the proxy.
 				InicializaServer();
-				rtn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				rtn = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				if (rtn == null)
 				{
 					return System.DBNull.Value;
@@ -80,7 +80,7 @@ namespace AppServerBridge
 			catch (System.TimeoutException e)
 			{
 				InicializaServer();
-				rtn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				rtn = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				if (rtn == null)
 				{
 					return System.DBNull.Value;
@@ -124,7 +124,7 @@ namespace AppServerBridge
 			object rtn;
 			try
 			{
-				rtn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
+				rtn = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
 				// The parameters are returned to the caller as an empty string, not the array the
 				// service may have changed by reference.
 				Params = "";
@@ -137,14 +137,14 @@ namespace AppServerBridge
 			catch (System.ServiceModel.CommunicationException e)
 			{
 				InicializaServer();
-				rtn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
+				rtn = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
 				Params = "";
 				return rtn;
 			}
 			catch (System.TimeoutException e)
 			{
 				InicializaServer();
-				rtn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
+				rtn = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
 				Params = "";
 				return rtn;
 			}
@@ -174,7 +174,7 @@ namespace AppServerBridge
 
 			try
 			{
-				return com.AS_DataRequest(ProviderName, parms);
+				return channel.AS_DataRequest(ProviderName, parms);
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -183,7 +183,7 @@ namespace AppServerBridge
 			catch (System.ServiceModel.CommunicationException e)
 			{
 				InicializaServer();
-				return com.AS_DataRequest(ProviderName, parms);
+				return channel.AS_DataRequest(ProviderName, parms);
 			}
 			catch (System.TimeoutException e)
 			{
@@ -199,7 +199,7 @@ namespace AppServerBridge
 		{
 			try
 			{
-				return com.AS_GetProviderNames();
+				return channel.AS_GetProviderNames();
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -208,7 +208,7 @@ namespace AppServerBridge
 			catch (System.ServiceModel.CommunicationException e)
 			{
 				InicializaServer();
-				return com.AS_GetProviderNames();
+				return channel.AS_GetProviderNames();
 			}
 			catch (System.TimeoutException e)
 			{
@@ -224,7 +224,7 @@ namespace AppServerBridge
 		{
 			try
 			{
-				return com.AS_GetParams(ProviderName, ref OwnerData);
+				return channel.AS_GetParams(ProviderName, ref OwnerData);
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -233,7 +233,7 @@ namespace AppServerBridge
 			catch (System.ServiceModel.CommunicationException e)
 			{
 				InicializaServer();
-				return com.AS_GetParams(ProviderName, ref OwnerData);
+				return channel.AS_GetParams(ProviderName, ref OwnerData);
 			}
 			catch (System.TimeoutException e)
 			{
@@ -249,7 +249,7 @@ namespace AppServerBridge
 		{
 			try
 			{
-				return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+				return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -258,7 +258,7 @@ namespace AppServerBridge
 			catch (System.ServiceModel.CommunicationException e)
 			{
 				InicializaServer();
-				return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+				return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
 			}
 			catch (System.TimeoutException e)
 			{
@@ -274,7 +274,7 @@ namespace AppServerBridge
 		{
 			try
 			{
-				com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+				channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -305,7 +305,7 @@ namespace AppServerBridge
 				g_data_in = p_data_in;
 				object[] inicio = (object[])p_data_in;
 				object[] obj;
-				int result = com.ProgramLogin(inicio, out obj, out p_txtError);
+				int result = channel.ProgramLogin(inicio, out obj, out p_txtError);
 				p_data_out = obj;
 				return result;
 			}
@@ -350,7 +350,7 @@ namespace AppServerBridge
 			try
 			{
 				object[] obj;
-				int result = com.Generic(parms, out obj);
+				int result = channel.Generic(parms, out obj);
 				pDataOUT = obj;
 				return result;
 			}
@@ -376,7 +376,7 @@ namespace AppServerBridge
 		{
 			try
 			{
-				return com.BuscarFechaServidor();
+				return channel.BuscarFechaServidor();
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -400,7 +400,7 @@ namespace AppServerBridge
 		{
 			try
 			{
-				com.ActualizarSalidas(pStCodProg);
+				channel.ActualizarSalidas(pStCodProg);
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -426,7 +426,7 @@ namespace AppServerBridge
 			{
 				object[] arrPrg = (object[])pArrPrograma;
 				object[] obj;
-				com.BuscarPathProgramaArreglo(arrPrg, pStParams, pStTipUsua, pStCodUsua, out obj);
+				channel.BuscarPathProgramaArreglo(arrPrg, pStParams, pStTipUsua, pStCodUsua, out obj);
 				pDataOUT = obj;
 			}
 			catch (System.ServiceModel.FaultException e)
@@ -452,7 +452,7 @@ namespace AppServerBridge
 			try
 			{
 				object[] parm = (object[])pDataIN;
-				int result = com.GenerarRMT(parm);
+				int result = channel.GenerarRMT(parm);
 				return result;
 			}
 			catch (System.ServiceModel.FaultException e)
@@ -478,7 +478,7 @@ namespace AppServerBridge
 			try
 			{
 				object[] parm = (object[])pDataIN;
-				com.AsignaEmpresa(parm);
+				channel.AsignaEmpresa(parm);
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -504,7 +504,7 @@ namespace AppServerBridge
 			{
 				object[] parm = (object[])pDataIN;
 				object[] obj;
-				int result = com.EjecutarSQL(parm, out obj, out pStError);
+				int result = channel.EjecutarSQL(parm, out obj, out pStError);
 				pDataOUT = obj;
 				return result;
 			}
@@ -517,7 +517,7 @@ namespace AppServerBridge
 				InicializaServer();
 				object[] parm = (object[])pDataIN;
 				object[] obj;
-				int result = com.EjecutarSQL(parm, out obj, out pStError);
+				int result = channel.EjecutarSQL(parm, out obj, out pStError);
 				pDataOUT = obj;
 				return result;
 			}
@@ -526,7 +526,7 @@ namespace AppServerBridge
 				InicializaServer();
 				object[] parm = (object[])pDataIN;
 				object[] obj;
-				int result = com.EjecutarSQL(parm, out obj, out pStError);
+				int result = channel.EjecutarSQL(parm, out obj, out pStError);
 				pDataOUT = obj;
 				return result;
 			}
@@ -553,17 +553,17 @@ namespace AppServerBridge
 		/// <summary>
 		/// The endpoint values are kept so InicializaServer can rebuild an identical channel later;
 		/// a previous channel is aborted first. This must be called before any other member, since
-		/// com is null until then.
+		/// channel is null until then.
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
 		{
 			g_valueA = valueA;
 			g_valueB = valueB;
-			if (com != null)
+			if (channel != null)
 			{
-				(com as System.ServiceModel.IClientChannel).Abort();
+				(channel as System.ServiceModel.IClientChannel).Abort();
 			}
-			this.com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerContract>(valueA,valueB).Channel;
+			channel = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerContract>(valueA,valueB).Channel;
 
 		}
 
@@ -577,15 +577,15 @@ namespace AppServerBridge
 		/// </summary>
 		public void Dispose()
 		{
-			if (com != null)
+			if (channel != null)
 			{
-				if ((com as System.ServiceModel.IClientChannel).State == System.ServiceModel.CommunicationState.Faulted)
+				if ((channel as System.ServiceModel.IClientChannel).State == System.ServiceModel.CommunicationState.Faulted)
 				{
-					(com as System.ServiceModel.IClientChannel).Abort();
+					(channel as System.ServiceModel.IClientChannel).Abort();
 				}
 				else
 				{
-					(com as System.ServiceModel.IClientChannel).Close();
+					(channel as System.ServiceModel.IClientChannel).Close();
 				}
 			}
 		}
