@@ -30,8 +30,8 @@ namespace AppServerBridge
 		object g_data_in;
 		object g_data_out;
 		string g_Txterror;
-		string g_valueA;
-		string g_valueB;
+		string g_host;
+		string g_port;
 		/// <summary>
 		/// Text shown to the COM caller when a call fails on the channel and no reconnect is tried.
 		/// </summary>
@@ -538,7 +538,7 @@ namespace AppServerBridge
 
 		private void InicializaServer()
 		{
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_host, g_port);
 			// InicializaServer rebuilds the channel from the last Set_Appserver arguments and
 			// replays the last ProgramLogin input, because the contract requires a session and a
 			// new channel starts with none. A refused login (result 0) is turned into a COMException
@@ -557,8 +557,8 @@ namespace AppServerBridge
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
+			g_host = valueA;
+			g_port = valueB;
 			if (channel != null)
 			{
 				(channel as System.ServiceModel.IClientChannel).Abort();
