@@ -35,7 +35,7 @@ namespace AppServerBridge
 		/// <summary>
 		/// Text shown to the COM caller when a call fails on the channel and no reconnect is tried.
 		/// </summary>
-		private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 
 		#region IAppServer Members
@@ -187,7 +187,7 @@ namespace AppServerBridge
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -212,7 +212,7 @@ namespace AppServerBridge
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -237,7 +237,7 @@ namespace AppServerBridge
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -262,7 +262,7 @@ namespace AppServerBridge
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -286,7 +286,7 @@ namespace AppServerBridge
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -360,11 +360,11 @@ namespace AppServerBridge
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -384,11 +384,11 @@ namespace AppServerBridge
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -408,11 +408,11 @@ namespace AppServerBridge
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -435,11 +435,11 @@ namespace AppServerBridge
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -461,11 +461,11 @@ namespace AppServerBridge
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
@@ -486,11 +486,11 @@ namespace AppServerBridge
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException e)
 			{
-				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+				throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.Exception e)
 			{
