@@ -452,8 +452,7 @@ namespace AppServerBridge
 			try
 			{
 				object[] parm = (object[])pDataIN;
-				int result = channel.GenerarRMT(parm);
-				return result;
+				return channel.GenerarRMT(parm);
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
