@@ -61,7 +61,7 @@ namespace AppServerBridge
 			{
 				throw new System.Runtime.InteropServices.COMException(e.Message);
 			}
-			catch (System.ServiceModel.CommunicationException e)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				// The channel is rebuilt and the session logged in again, then the call is retried
 				// once. A second failure in the retry is not caught here and reaches the COM
@@ -77,7 +77,7 @@ namespace AppServerBridge
 					return rtn;
 				}
 			}
-			catch (System.TimeoutException e)
+			catch (System.TimeoutException)
 			{
 				InicializaServer();
 				rtn = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -134,14 +134,14 @@ namespace AppServerBridge
 			{
 				throw new System.Runtime.InteropServices.COMException(e.Message);
 			}
-			catch (System.ServiceModel.CommunicationException e)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
 				rtn = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
 				Params = "";
 				return rtn;
 			}
-			catch (System.TimeoutException e)
+			catch (System.TimeoutException)
 			{
 				InicializaServer();
 				rtn = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parms, ref OwnerData);
@@ -180,7 +180,7 @@ namespace AppServerBridge
 			{
 				throw new System.Runtime.InteropServices.COMException(e.Message);
 			}
-			catch (System.ServiceModel.CommunicationException e)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
 				return channel.AS_DataRequest(ProviderName, parms);
@@ -205,7 +205,7 @@ namespace AppServerBridge
 			{
 				throw new System.Runtime.InteropServices.COMException(e.Message);
 			}
-			catch (System.ServiceModel.CommunicationException e)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
 				return channel.AS_GetProviderNames();
@@ -230,7 +230,7 @@ namespace AppServerBridge
 			{
 				throw new System.Runtime.InteropServices.COMException(e.Message);
 			}
-			catch (System.ServiceModel.CommunicationException e)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
 				return channel.AS_GetParams(ProviderName, ref OwnerData);
@@ -255,7 +255,7 @@ namespace AppServerBridge
 			{
 				throw new System.Runtime.InteropServices.COMException(e.Message);
 			}
-			catch (System.ServiceModel.CommunicationException e)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
 				return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -511,7 +511,7 @@ namespace AppServerBridge
 			{
 				throw new System.Runtime.InteropServices.COMException(e.Message);
 			}
-			catch (System.ServiceModel.CommunicationException e)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
 				object[] parm = (object[])pDataIN;
@@ -520,7 +520,7 @@ namespace AppServerBridge
 				pDataOUT = obj;
 				return result;
 			}
-			catch (System.TimeoutException e)
+			catch (System.TimeoutException)
 			{
 				InicializaServer();
 				object[] parm = (object[])pDataIN;
